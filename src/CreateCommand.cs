@@ -114,6 +114,7 @@ namespace SimTargetManagement.TM
                     try
                     {
                         SimTargetManager.CreateTarget(profile, targetName);
+                        Console.WriteLine("Target \"{0}\" created successfully.", targetName);
                     }
                     catch (MissingSourcesException ex)
                     {
@@ -136,12 +137,11 @@ namespace SimTargetManagement.TM
                             }
 
                         }
-
+                        return -1;
                     }
                     finally
                     {
                         profile.CopyPlatformFilesProgress -= new ProgressMessageEventHandler(ProfileCopyPlatformFilesProgress);
-                        Console.WriteLine("Target \"{0}\" created successfully.", targetName);
                     }
                     return 0;
                 }
