@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CLI.Core;
-using TargetManagement.Core;
+using TargetManagementCore;
 using Common.FileSystemUtilities;
 using ProfileManagement.Core;
 
@@ -52,9 +52,9 @@ namespace SimTargetManagement.TM
 		}
 		public override int Execute(List<string> unnamedArgs, Dictionary<string, string> namedArgs, List<string> flags)
 		{
-			// Both positional arguments are required. Too few throws a parameter exception instead
-			// of returning an error code.
-			if (unnamedArgs.Count < 2)
+			// Index 0 is the command word, so the target and the package path need three entries.
+			// Too few throws a parameter exception instead of returning an error code.
+			if (unnamedArgs.Count < 3)
 			{
 				throw new CLIParameterException("TargetNameOrPath and PackagePath must be specified");
 			}
@@ -86,7 +86,7 @@ namespace SimTargetManagement.TM
 				extraCollection = namedArgs["collection"];
 			}
 
-			string PackagePath = unnamedArgs[1];
+			string PackagePath = unnamedArgs[2];
 
 			Console.WriteLine("Installing Package file \"{0}\" with \"{1}\"", PackagePath, extraCollection);
 

@@ -40,6 +40,7 @@ namespace SimTargetManagement.TM
 			cle.Commands.Add(new DesEnableCommand());
 			cle.Commands.Add(new SigEnableCommand());
 			cle.Commands.Add(new EnablementStatusCommand());
+			cle.Commands.Add(new InstallCommand());
 
 			return cle.Execute(args);
 		}
