@@ -103,7 +103,6 @@ namespace TM.Tests
         {
             string monitorPath = Path.Combine(_sandbox.Root, "ConnectionMonitor");
             File.Copy("/bin/sleep", monitorPath);
-            File.SetUnixFileMode(monitorPath, UnixFileMode.UserRead | UnixFileMode.UserExecute);
             Process monitor = Process.Start(monitorPath, "60");
 
             Assert.Contains("Killed ConnectionMonitor (process ID " + monitor.Id + ")", _sandbox.Run("kcm").Output);
