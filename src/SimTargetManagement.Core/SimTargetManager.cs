@@ -83,7 +83,7 @@ namespace SimTargetManagement.Core
         /// </summary>
         public static void ValidateTargetName(string name)
         {
-            if (string.IsNullOrEmpty(name) || name.Trim() == string.Empty)
+            if (string.IsNullOrWhiteSpace(name))
             {
                 throw new ArgumentException("The target name must not be empty.");
             }
@@ -178,7 +178,7 @@ namespace SimTargetManagement.Core
 
             foreach (SimTarget target in targets)
             {
-                if (target.ProcessId != -1 && target.ConnectToRunningTarget(10000))
+                if (target.ConnectToRunningTarget(10000))
                 {
                     try
                     {

@@ -82,6 +82,15 @@ namespace SimTargetManagement.Core
             }
         }
 
+        private void RaiseEvent(object values)
+        {
+            Action<string[]> handler = EventReceived;
+            if (handler != null)
+            {
+                handler((string[])values);
+            }
+        }
+
         public void Close(int timeout)
         {
             _client.Close();
@@ -96,10 +105,11 @@ namespace SimTargetManagement.Core
                 while ((line = _reader.ReadLine()) != null)
                 {
                     string[] fields = Array.ConvertAll(line.Split(' '), Uri.UnescapeDataString);
-                    string[] values = fields[1..];
+                    string[] values = new string[fields.Length - 1];
+                    Array.Copy(fields, 1, values, 0, values.Length);
                     if (fields[0] == "EVENT")
                     {
-                        ThreadPool.QueueUserWorkItem(state => EventReceived?.Invoke(values));
+                        ThreadPool.QueueUserWorkItem(RaiseEvent, values);
                     }
                     else
                     {
