@@ -157,13 +157,13 @@ namespace SimTargetManagement.TM
                 }
                 else
                 {
-                    // The handler is attached before the running check, so a stop reported after
-                    // the check still reaches it.
+                    // The watched id is set and the handler attached before the running check, so
+                    // a stop reported after the check still reaches it.
+                    _runningClsid = (int)clsid;
                     target.PluginPropertyUpdateReceived += new PluginPropertyUpdateEventHandler(AppletStoppedEvent);
                     Console.Write("Waiting for Applet to end...");
                     if (target.IsAppletRunning((int)clsid))
                     {
-                        _runningClsid = (int)clsid;
                         // Blocks with no timeout until AppletStoppedEvent sets the handle.
                         _waitHandle.WaitOne();
                     }
@@ -184,7 +184,7 @@ namespace SimTargetManagement.TM
         /// </summary>
         private void AppletStoppedEvent(object sender, PluginPropertyChangedEventArgs eventArgs)
         {
-            if (_runningClsid == eventArgs.ProxyID || eventArgs.Field == "Stopped")
+            if (_runningClsid == eventArgs.ProxyID && eventArgs.Field == "Stopped")
             {
                 _waitHandle.Set();
             }

@@ -82,6 +82,8 @@ namespace TM.Tests
         {
             Assert.Equal(0, _sandbox.Run("sa", "t1", "16").ExitCode);
             Assert.Equal(0, _sandbox.Run("sa", "t1", "hello", "-p").ExitCode);
+            _sandbox.Write("targets/t1/fs/apps/17/17.mod", "applet");
+            Assert.Equal(0, _sandbox.Run("sa", "t1", "17").ExitCode);
             Process applet = _sandbox.Begin("gas", "t1", "16", "-w");
             Process program = _sandbox.Begin("gas", "t1", "1", "-p", "-Wait");
             System.Threading.Thread.Sleep(2000);
@@ -91,6 +93,9 @@ namespace TM.Tests
             Assert.Contains("TM (PID=" + program.Id + ")", connected.Output);
             Assert.Equal(connected.Output, _sandbox.Run("gca").Output);
 
+            Assert.Equal(0, _sandbox.Run("ka", "t1", "17").ExitCode);
+            System.Threading.Thread.Sleep(1000);
+            Assert.False(applet.HasExited);
             Assert.Equal(0, _sandbox.Run("ka", "t1", "16").ExitCode);
             Assert.Contains("Waiting for Applet to end...done.", Finish(applet));
             Assert.False(program.HasExited);
