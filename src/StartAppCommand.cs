@@ -115,13 +115,14 @@ namespace SimTargetManagement.TM
             {
                 try
                 {
-                    // Only FormatException is caught; an out-of-range number raises
-                    // OverflowException, which reaches the caller unwrapped.
+                    // Text that is no number, or one out of the int range, disconnects and is
+                    // reported as a parameter error.
                     nTimeout = Int32.Parse(namedArgs["timeout"]);
                     bTimeout = true;
                 }
-                catch (FormatException ex)
+                catch (Exception ex)
                 {
+                    _connectedTarget.Disconnect(10000);
                     throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedArgs["timeout"]), ex);
                 }
             }
@@ -132,8 +133,9 @@ namespace SimTargetManagement.TM
                     nTimeout = Int32.Parse(namedArgs["t"]);
                     bTimeout = true;
                 }
-                catch (FormatException ex)
+                catch (Exception ex)
                 {
+                    _connectedTarget.Disconnect(10000);
                     throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedArgs["t"]), ex);
                 }
 

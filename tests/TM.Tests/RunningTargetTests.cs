@@ -132,6 +132,7 @@ namespace TM.Tests
             Assert.Equal(1, notNumber.ExitCode);
             Assert.Contains("clsid is not an integer string, hex string must have 0x", notNumber.Output);
             Assert.Contains("Unable to start Applet 17", _sandbox.Run("sa", "t1", "17").Output);
+            Assert.Contains("Timeout value \"99999999999\" is not a valid integer", _sandbox.Run("sa", "t1", "16", "-t=99999999999").Output);
             Result noProgram = _sandbox.Run("sa", "t1", "nothere", "-p");
             Assert.Equal(1, noProgram.ExitCode);
             Assert.Contains("Result=0", noProgram.Output);
