@@ -113,7 +113,15 @@ namespace SimTargetManagement.TM
                     // propagates after the finally block runs.
                     try
                     {
-                        SimTargetManager.CreateTarget(profile, targetName);
+                        // The retry keeps the path given, the short name winning as above.
+                        if (namedArgs.ContainsKey("p") || namedArgs.ContainsKey("path"))
+                        {
+                            SimTargetManager.CreateTarget(profile, targetName, namedArgs.ContainsKey("p") ? namedArgs["p"] : namedArgs["path"]);
+                        }
+                        else
+                        {
+                            SimTargetManager.CreateTarget(profile, targetName);
+                        }
                         Console.WriteLine("Target \"{0}\" created successfully.", targetName);
                     }
                     catch (MissingSourcesException ex)

@@ -98,6 +98,10 @@ namespace TM.Tests
             Assert.Equal(0, right.ExitCode);
             Assert.Contains("Target \"t1\" created successfully.", right.Output);
             Assert.True(File.Exists(Path.Combine(_sandbox.Targets, "t1", "a.txt")));
+
+            _sandbox.MakeProfile("P1", "Gone", "a.txt");
+            Assert.Equal(0, _sandbox.RunWithInput("Base\n", "c", "t2", "P1", "-path=elsewhere/t2").ExitCode);
+            Assert.True(File.Exists(Path.Combine(_sandbox.Root, "elsewhere", "t2", "a.txt")));
         }
 
         [Fact]
