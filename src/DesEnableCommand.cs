@@ -168,6 +168,12 @@ namespace SimTargetManagement.TM
                     password += key.KeyChar;
                     Console.Write("*");
                 }
+                else if (password.Length > 0)
+                {
+                    // Backspace takes back the last character and its star.
+                    password = password.Substring(0, password.Length - 1);
+                    Console.Write("\b \b");
+                }
             }
             // Enter is not echoed either, so the line is ended by hand after the stars.
             Console.Write("\n");

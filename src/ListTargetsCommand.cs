@@ -89,11 +89,11 @@ namespace SimTargetManagement.TM
 			{
 				StringBuilder notesBuilder = new StringBuilder();
 
-				notesBuilder.Append("\"ListTargets\"       : Lists all targets");
-				notesBuilder.Append("\"ListTargets -s\"    : Lists only simulation targets");
-				notesBuilder.Append("\"ListTargets -p\"    : Lists only physical targets");
-				notesBuilder.Append("\"ListTargets -s -c\" : Lists only running simulation targets");
-                notesBuilder.Append("\"ListTargets -p -c\" : Lists only connected physical devices");
+				notesBuilder.AppendLine("\"ListTargets\"       : Lists all targets");
+				notesBuilder.AppendLine("\"ListTargets -s\"    : Lists only simulation targets");
+				notesBuilder.AppendLine("\"ListTargets -p\"    : Lists only physical targets");
+				notesBuilder.AppendLine("\"ListTargets -s -c\" : Lists only running simulation targets");
+                notesBuilder.AppendLine("\"ListTargets -p -c\" : Lists only connected physical devices");
                 notesBuilder.Append("\"ListTargets -nh\"   : Lists all targets without category headers");
 
 				return notesBuilder.ToString();

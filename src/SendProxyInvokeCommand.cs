@@ -173,11 +173,16 @@ namespace SimTargetManagement.TM
                 paramString = unnamedArgs[4];
             }
 
-            // InvokeProxy is not wrapped in try, so if it throws, Disconnect below is skipped.
-            _connectedTarget.TargetController.InvokeProxy(classId, invokeId, paramString);
-
-            _connectedTarget.Disconnect(10000);
-            _connectedTarget = null;
+            // Disconnects also when the call throws.
+            try
+            {
+                _connectedTarget.TargetController.InvokeProxy(classId, invokeId, paramString);
+            }
+            finally
+            {
+                _connectedTarget.Disconnect(10000);
+                _connectedTarget = null;
+            }
             return 0;
         }
     }

@@ -145,11 +145,16 @@ namespace SimTargetManagement.TM
                 paramString = unnamedArgs[3];
             }
 
-            // Not guarded by try, so if it throws, Disconnect is skipped.
-            _connectedTarget.TargetController.SimulatorStringInvoke(clsid, paramString);
-            
-            _connectedTarget.Disconnect(10000);
-            _connectedTarget = null;
+            // Disconnects also when the call throws.
+            try
+            {
+                _connectedTarget.TargetController.SimulatorStringInvoke(clsid, paramString);
+            }
+            finally
+            {
+                _connectedTarget.Disconnect(10000);
+                _connectedTarget = null;
+            }
             return 0;
         }
     }
