@@ -85,7 +85,7 @@ namespace SimTargetManagement.TM
                 strTargetName = unnamedArgs[1];
             }
 
-            TargetManagementCore.TargetManager.Initialize(); ;
+            TargetManagementCore.TargetManager.Initialize();
             ITarget[] connectedTargets = TargetManagementCore.TargetManager.ListConnectedTargets(TargetManagementCore.TargetManager.TargetType.WindowsMobile);
             if (connectedTargets.Length == 0)
             {

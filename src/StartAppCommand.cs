@@ -73,7 +73,7 @@ namespace SimTargetManagement.TM
                 throw new CLIParameterException("TargetNameOrPath and CLSID must be specified");
             }
 
-            _connectedTarget = SimTargetManager.GetTarget(unnamedArgs[1]) as SimTarget;
+            _connectedTarget = SimTargetManager.GetTarget(unnamedArgs[1]);
             if (_connectedTarget == null)
             {
                 System.Console.WriteLine("Target \"{0}\" does not exist.", unnamedArgs[1]);

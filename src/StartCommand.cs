@@ -67,7 +67,7 @@ namespace SimTargetManagement.TM
             }
             String strTarget = unnamedArgs[1];
 
-            SimTarget target = SimTargetManager.GetTarget(strTarget) as SimTarget;
+            SimTarget target = SimTargetManager.GetTarget(strTarget);
 
             if (target == null)
             {

@@ -67,7 +67,7 @@ namespace SimTargetManagement.TM
                 throw new CLIParameterException("TargetNameOrPath, and CLSID or ProgramHandle must be specified");
             }
 
-            SimTarget target = SimTargetManager.GetTarget(unnamedArgs[1]) as SimTarget;
+            SimTarget target = SimTargetManager.GetTarget(unnamedArgs[1]);
             if (target == null)
             {
                 System.Console.WriteLine("Target \"{0}\" does not exist.", unnamedArgs[1]);

@@ -56,7 +56,7 @@ namespace SimTargetManagement.TM
             }
             string strTarget = unnamedParameters[1];
 
-            SimTarget target = SimTargetManager.GetTarget(strTarget) as SimTarget; ;
+            SimTarget target = SimTargetManager.GetTarget(strTarget);
 
 
             if (target == null)
