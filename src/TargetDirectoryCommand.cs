@@ -54,7 +54,7 @@ namespace SimTargetManagement.TM
 
         #region Public Methods
 
-        public override int Execute(List<string> unnamedParameters, Dictionary<string, string> namedParmaeters, List<string> flags)
+        public override int Execute(List<string> unnamedParameters, Dictionary<string, string> namedParameters, List<string> flags)
         {
             // Index 0 is the command word, so the target name or path is index 1.
             if (unnamedParameters.Count < 2)

@@ -47,7 +47,7 @@ namespace SimTargetManagement.TM
             }
         }
 
-        public override int Execute(List<string> unnamedParameters, Dictionary<string, string> namedParmaeters, List<string> flags)
+        public override int Execute(List<string> unnamedParameters, Dictionary<string, string> namedParameters, List<string> flags)
         {
             // Index 0 is the command word, so the target is index 1.
             if (unnamedParameters.Count < 2)
@@ -66,28 +66,28 @@ namespace SimTargetManagement.TM
 
             // Default wait is 30000 ms when no timeout option is given.
             int nTimeout = 30000;
-            if (namedParmaeters.ContainsKey("timeout"))
+            if (namedParameters.ContainsKey("timeout"))
             {
                 try
                 {
                     // An out-of-range number raises OverflowException, which is not caught here
                     // and becomes the generic connect error below.
-                    nTimeout = Int32.Parse(namedParmaeters["timeout"]);
+                    nTimeout = Int32.Parse(namedParameters["timeout"]);
                 }
                 catch (FormatException ex)
                 {
-                    throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedParmaeters["timeout"]), ex);
+                    throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedParameters["timeout"]), ex);
                 }
             }
-            else if (namedParmaeters.ContainsKey("t"))
+            else if (namedParameters.ContainsKey("t"))
             {
                 try
                 {
-                    nTimeout = Int32.Parse(namedParmaeters["t"]);
+                    nTimeout = Int32.Parse(namedParameters["t"]);
                 }
                 catch (FormatException ex)
                 {
-                    throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedParmaeters["t"]), ex);
+                    throw new CLIParameterException(string.Format("Timeout value \"{0}\" is not a valid integer", namedParameters["t"]), ex);
                 }
 
             }
