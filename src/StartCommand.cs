@@ -134,15 +134,15 @@ namespace SimTargetManagement.TM
 
                 // Time spent starting the process is subtracted from the budget for
                 // initialization, e.g. 30000 ms total with 4000 ms to start leaves 26000 ms.
-                int foo = (int)processStartTime.Subtract(startTime).TotalMilliseconds;
-                System.Console.WriteLine("Target process started ({0} ms)", foo);
+                int processStartMs = (int)processStartTime.Subtract(startTime).TotalMilliseconds;
+                System.Console.WriteLine("Target process started ({0} ms)", processStartMs);
 
                 if (bWait)
                 {
                     DateTime waitStartTime = DateTime.Now;
                     // If starting took longer than nTimeout, the remaining time passed here is
                     // negative.
-                    if (target.WaitForInitializationToComplete(nTimeout - foo))
+                    if (target.WaitForInitializationToComplete(nTimeout - processStartMs))
                     {
                         DateTime finishTime = DateTime.Now;
                         int ms = (int)finishTime.Subtract(waitStartTime).TotalMilliseconds;
