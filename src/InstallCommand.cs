@@ -36,18 +36,18 @@ namespace SimTargetManagement.TM
 		{
 			get
 			{
-				List<CLIUnnamedParameter> md = new List<CLIUnnamedParameter>();
-				md.Add(new CLIUnnamedParameter("targetNameOrPath", "The name of a target to install packages on, or the path to the folder that contains the target."));
-				return md.ToArray();
+				List<CLIUnnamedParameter> parameters = new List<CLIUnnamedParameter>();
+				parameters.Add(new CLIUnnamedParameter("targetNameOrPath", "The name of a target to install packages on, or the path to the folder that contains the target."));
+				return parameters.ToArray();
 			}
 		}
 		public override CLINamedParameter[] NamedParameters
 		{
 			get
 			{
-				List<CLINamedParameter> md = new List<CLINamedParameter>();
-				md.Add(new CLINamedParameter("collection", "c", @"When present is a collection of extra paramaters like destination of the package."));
-				return md.ToArray();
+				List<CLINamedParameter> parameters = new List<CLINamedParameter>();
+				parameters.Add(new CLINamedParameter("collection", "c", @"When present is a collection of extra paramaters like destination of the package."));
+				return parameters.ToArray();
 			}
 		}
 		public override int Execute(List<string> unnamedArgs, Dictionary<string, string> namedArgs, List<string> flags)
@@ -86,9 +86,9 @@ namespace SimTargetManagement.TM
 				extraCollection = namedArgs["collection"];
 			}
 
-			string PackagePath = unnamedArgs[2];
+			string packagePath = unnamedArgs[2];
 
-			Console.WriteLine("Installing Package file \"{0}\" with \"{1}\"", PackagePath, extraCollection);
+			Console.WriteLine("Installing Package file \"{0}\" with \"{1}\"", packagePath, extraCollection);
 
 			return 0;
 		}
