@@ -115,19 +115,19 @@ namespace SimTargetManagement.TM
                 return -1;
             }
 
-            string clsidStr = unnamedArgs[2];
-            uint clsid = 0;
+            string eventCodeStr = unnamedArgs[2];
+            uint eventCode = 0;
             try
             {
                 // Hex when "0x" appears in any case, for example "0x10" gives 16; otherwise parsed
                 // as decimal.
-                if(clsidStr.ToUpper().Contains("0X") )
+                if(eventCodeStr.ToUpper().Contains("0X") )
                 {
-                    clsid = Convert.ToUInt32(clsidStr, 16);
+                    eventCode = Convert.ToUInt32(eventCodeStr, 16);
                 }
                 else
                 {
-                    clsid = System.UInt32.Parse(clsidStr);    
+                    eventCode = System.UInt32.Parse(eventCodeStr);    
                 }
             }
             catch
@@ -148,7 +148,7 @@ namespace SimTargetManagement.TM
             // Disconnects also when the call throws.
             try
             {
-                _connectedTarget.TargetController.SimulatorStringInvoke(clsid, paramString);
+                _connectedTarget.TargetController.SimulatorStringInvoke(eventCode, paramString);
             }
             finally
             {
