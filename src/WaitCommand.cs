@@ -71,7 +71,7 @@ namespace SimTargetManagement.TM
                 try
                 {
                     // An out-of-range number raises OverflowException, which is not caught here
-                    // and becomes the generic connect error below.
+                    // nor below; the engine prints its message.
                     nTimeout = Int32.Parse(namedParameters["timeout"]);
                 }
                 catch (FormatException ex)
